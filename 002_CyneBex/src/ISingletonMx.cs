@@ -1,0 +1,19 @@
+namespace CyneBex {
+	/// <summary>
+	/// Base for lazily created singletons of T; T needs a public parameterless constructor.
+	/// </summary>
+	public abstract class ISingletonMx<T> : IDisposableMx where T : class, new() {
+
+		protected static T m_Instance = null;
+
+		/// <summary>
+		/// The first call creates the instance and later calls return that same object.
+		/// </summary>
+		public static T GetInstance() {
+			if( m_Instance == null ) {
+				m_Instance = new T();
+			}
+			return m_Instance;
+		}
+	}
+}
