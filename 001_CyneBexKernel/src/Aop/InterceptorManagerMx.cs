@@ -1,13 +1,12 @@
 using System;
 using System.Text.RegularExpressions;
-using CyneBex.Commons;
 using CyneBex.Kernel.Logging;
 using CyneBex.Resources;
 
 namespace CyneBex.Kernel.Aop
 {
     internal class InterceptorManagerMx : IRegistryMx<InterceptorMx, InterceptorManagerMx>,
-        IManagerMx<InterceptorMx>
+        IManagerMx<InterceptorMx>, IInterceptorHook
     {
         /// <summary>
         /// The pattern is not anchored, so any name containing "word:word=word" somewhere passes,

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using CyneBex;
 using CyneBex.Kernel.Configuration.OM;
 using CyneBex.Kernel.Logging;
-using CyneBex.Proxy;
 using CyneBex.Resources;
 
 namespace CyneBex.Kernel.Configuration

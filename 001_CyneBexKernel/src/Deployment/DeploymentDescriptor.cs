@@ -71,6 +71,9 @@ namespace CyneBex.Kernel.Deployment {
         /// </summary>
         public void DeployFile(
             FileInfo fileInfo) {
+            // A file from another domain arrives as a proxy there (FileInfo is a
+            // MarshalByRefObject), so the kernel keeps its own copy.
+            fileInfo = new FileInfo(fileInfo.FullName);
             m_DeploymentManager.DeployFile(
                 fileInfo,
                 this.m_ParentFileInfo.CreateChildren(fileInfo.Name, fileInfo),

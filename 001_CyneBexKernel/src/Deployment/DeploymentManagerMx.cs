@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 using System.Collections.Generic;
 
-using CyneBex.Proxy;
 using CyneBex.Resources;
 using CyneBex.Kernel.Logging;
 using CyneBex.Kernel.Service;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 
-using CyneBex.Commons;
 using CyneBex.Kernel.Logging;
 using CyneBex.Resources;
 
@@ -75,10 +74,10 @@ namespace CyneBex.Kernel.Deployment
                             // here.
                             if (this.HasFileChanged(this.m_FileWatchlist[fileInfo.FullName], fileInfo))
                             {
-                                // A changed file raises an instant undeploy and then a normal
-                                // deploy, so handlers see the old content withdrawn before the new
-                                // one arrives.
-                                this.UndeployFile(fileInfo, true);
+                                // A changed file raises an instant undeploy of the file as it was
+                                // recorded, and then a normal deploy, so handlers see the old
+                                // content withdrawn before the new one arrives.
+                                this.UndeployFile(this.m_FileWatchlist[fileInfo.FullName], true);
                                 this.DeployFile(fileInfo, false);
                             }
                         }
@@ -199,12 +198,13 @@ namespace CyneBex.Kernel.Deployment
             lock (this.m_FileWatchlist)
             {
                 // Every remaining file raises an undeploy event before the list is discarded, so
-                // handlers can release what they deployed.
-                Stack<FileInfo> reseting = new Stack<FileInfo>();
+                // handlers can release what they deployed. The events are raised in watchlist
+                // order, so the deployment manager's stack undeploys the newest file first.
+                Queue<FileInfo> reseting = new Queue<FileInfo>();
                 foreach (FileInfo info in this.m_FileWatchlist.Values)
-                    reseting.Push(info);
+                    reseting.Enqueue(info);
                 while (reseting.Count > 0)
-                    this.UndeployFile(reseting.Pop(), false);
+                    this.UndeployFile(reseting.Dequeue(), false);
                 reseting.Clear();
                 reseting = null;
 

@@ -3,9 +3,10 @@ using System;
 namespace CyneBex.Kernel.Logging {
 
 	/// <summary>
-	/// Severity rises with the value: ERROR is 10, WARNING is 9, INFO is 8 and DEBUG is 0.
+	/// Severity rises with the value: FATAL is 11, ERROR is 10, WARNING is 9, INFO is 8 and DEBUG is 0.
+	/// WARN and INFORMATION are other names of WARNING and INFO, and NOTICE is logged as INFO.
 	/// </summary>
-	public enum ELogLevel {ERROR=10, WARNING=9, INFO=8, DEBUG=0}; 
+	public enum ELogLevel {FATAL=11, ERROR=10, WARNING=9, WARN=9, NOTICE=8, INFO=8, INFORMATION=8, DEBUG=0}; 
 
 	/// <summary>
 	/// Each overload adds level, category, exception and time in that order. Every form exists both

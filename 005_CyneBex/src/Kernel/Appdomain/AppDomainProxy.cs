@@ -43,10 +43,11 @@ namespace CyneBex.Kernel.Appdomain
 				parameter.implementedTypeNames = new string[] { typeNames[i] };
 		
 				object value = values[i];
-				// A value deriving directly from MarshalByRefObject is wrapped in a local proxy of
+				// A value deriving directly from MarshalByRefObject, or one from another domain
+				// (a transparent proxy, whose type may not show), is wrapped in a local proxy of
 				// the named type, so calls on it go through LocalProxy instead of straight to the
 				// object. Deeper subclasses are passed through unwrapped.
-				if(value != null && (value.GetType().BaseType == typeof(MarshalByRefObject) || value.GetType() == typeof(MarshalByRefObject)))
+				if(value != null && (value.GetType().BaseType == typeof(MarshalByRefObject) || value.GetType() == typeof(MarshalByRefObject) || System.Runtime.Remoting.RemotingServices.IsTransparentProxy(value)))
 				{
 					//Create local proxy
 					Type localDynamicProxyType = DynamicProxyFactoryMx.GetInstance().CreateDynamicProxy(ReflectionUtils.GetTypeForName(typeNames[i]));

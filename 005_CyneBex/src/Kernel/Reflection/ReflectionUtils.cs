@@ -326,9 +326,13 @@ namespace CyneBex.Kernel.Reflection {
 
             if (methodParameter != null) {
                 // Only the exact type or its direct base type is compared, so a class two levels
-                // below MarshalByRefObject is returned unwrapped.
+                // below MarshalByRefObject is returned unwrapped. An object of another domain is
+                // wrapped where an interface is expected, since its transparent proxy may not
+                // show its type.
                 if (methodParameter.GetType().BaseType == typeof(MarshalByRefObject) ||
-                    methodParameter.GetType() == typeof(MarshalByRefObject)) {
+                    methodParameter.GetType() == typeof(MarshalByRefObject) ||
+                    System.Runtime.Remoting.RemotingServices.IsTransparentProxy(methodParameter)
+                    && methodParameterInfo.ParameterType.IsInterface) {
 
                     Type dynamicProxyType = ISingletonMx<DynamicProxyFactoryMx>.GetInstance().CreateDynamicProxy(methodParameterInfo.ParameterType);
                     LocalProxy proxy = new LocalProxy(methodParameter);

@@ -98,8 +98,8 @@ namespace CyneBex.Kernel.Appdomain.DynamicProxy
 			Invocation invocation = new Invocation();
 			invocation.className = m_TargetInstance.GetType().FullName;
 			invocation.methodName = method.Name;
-			invocation.invocationTarget = InvocationTarget.InvocationTargetProxy;
-			if(method.IsConstructor) invocation.invocationTarget = InvocationTarget.InvocationTargetTargetObject;
+			invocation.invocationTarget = InvocationTarget.METHOD;
+			if(method.IsConstructor) invocation.invocationTarget = InvocationTarget.CONSTRUCTOR;
 			invocation.invocationType = invocationType;
 			return m_InterceptorHook.CallInterceptor(invocation);
 		}
@@ -107,7 +107,7 @@ namespace CyneBex.Kernel.Appdomain.DynamicProxy
 		object IDynamicProxyInvocationHandler.Invoke(object proxy, MethodInfo method, object[] parameters)
 		{
 			object[] parameterCopies = ReflectionUtils.PrepareObjectsForLocalAccess(method.GetParameters(), parameters);
-			if(! CallInterceptor(InvocationType.InvocationTypeInvokeBefore, method))
+			if(! CallInterceptor(InvocationType.PRE_INVOCATION, method))
 			{
 				// A blocked call returns the default of its return type: null for reference types
 				// and void, zero-initialized for value types.
@@ -117,7 +117,7 @@ namespace CyneBex.Kernel.Appdomain.DynamicProxy
 			object returnValue  = method.Invoke(m_TargetInstance, parameterCopies);
 			// The result of the after-call check is ignored; the call has already run and its
 			// value is returned.
-			CallInterceptor(InvocationType.InvocationTypeInvokeAfter, method);
+			CallInterceptor(InvocationType.POST_INVOCATION, method);
 			return ReflectionUtils.PrepareObjectForRemoteAccess(method.ReturnParameter, returnValue);
 		}
 	}
