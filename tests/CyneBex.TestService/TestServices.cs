@@ -30,7 +30,11 @@ namespace CyneBex.TestService
 		public string Greet(string name) { return m_Greeting + " " + name; }
 		public int GetCount() { return m_Count; }
 
-		public void Create() { m_Logger.Log("GreetingService created: {0} x{1}", new object[] { m_Greeting, m_Count }); }
+		public void Create()
+		{
+			m_Logger.Log("GreetingService created: {0} x{1} in {2}", new object[] { m_Greeting, m_Count, AppDomain.CurrentDomain.FriendlyName });
+			AppDomain.CurrentDomain.DomainUnload += delegate { m_Logger.Log("GreetingService domain unloaded", new object[0]); };
+		}
 		public void Start() { m_Logger.Log("GreetingService started", new object[0]); }
 		public void Stop() { m_Logger.Log("GreetingService stopped", new object[0]); }
 		public void Destroy() { m_Logger.Log("GreetingService destroyed", new object[0]); }

@@ -178,7 +178,9 @@ namespace CyneBex.Kernel.Deployment
                 new Object[] { fileInfo.FullName }, ELogLevel.INFO);
 
             // Add throws on a duplicate key, so callers must remove an existing entry before
-            // redeploying it.
+            // redeploying it. Refresh reads the file's state now, since a FileInfo reads it only
+            // when first asked, and HasFileChanged compares against this state.
+            fileInfo.Refresh();
             this.m_FileWatchlist.Add(fileInfo.FullName, fileInfo);
             
             if (this.OnFileDeploy != null)

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using CyneBex.Kernel.Aop;
+using CyneBex.Kernel.Appdomain;
+using CyneBex.Kernel.Logging;
+using Xunit;
+
+namespace CyneBex.Tests
+{
+    public interface ICounter
+    {
+        void Increment();
+    }
+
+    public class Counter : ICounter
+    {
+        public static int Calls;
+        public void Increment() { Calls++; }
+    }
+
+    public class VetoHook : IInterceptorHook
+    {
+        public static int Asked;
+        public bool CallInterceptor(Invocation invocation) { Asked++; return false; }
+    }
+
+    /// <summary>Logging (004) and the appdomain proxy (005) through their own code.</summary>
+    public class LibraryTests
+    {
+        public static string FileTargetScenario()
+        {
+            string folder = Files.NewFolder();
+            string logFile = Path.Combine(folder, "test.log");
+            string configuration = Path.Combine(folder, "logging.xml");
+            File.WriteAllText(configuration,
+                "<configuration><logtarget name='file' class='CyneBex.Kernel.Logging.LogTargets.LogTargetFile'>" +
+                "<attribute name='logFilename' value='" + logFile + "' /><attribute name='logThreshold' value='WARNING' />" +
+                "</logtarget></configuration>");
+            LogManagerMx logManager = LogManagerMx.GetInstance();
+            logManager.LoadConfiguration(configuration);
+            logManager.Log("error {0}", new object[] { 7 }, ELogLevel.ERROR, "Test", new Exception("cause"), DateTime.Now);
+            logManager.Log("warned", new object[0], ELogLevel.WARN, "Test", null, DateTime.Now);
+            logManager.Log("fatal", new object[0], ELogLevel.FATAL, "Test", null, DateTime.Now);
+            logManager.Log("notice", new object[0], ELogLevel.NOTICE, "Test", null, DateTime.Now);
+            logManager.Log("debug", new object[0], ELogLevel.DEBUG, "Test", null, DateTime.Now);
+            logManager.Dispose();
+            return File.ReadAllText(logFile);
+        }
+
+        [Fact]
+        public void FileTargetWritesFormattedMessagesFromItsThresholdOn()
+        {
+            string log = Isolated.Run(FileTargetScenario);
+            Assert.Contains("[CAT: Test] [ERROR] error 7", log);
+            Assert.Contains("cause <= 0", log);
+            Assert.Contains("[CAT: Test] [WARNING] warned", log);
+            Assert.Contains("fatal", log);
+            Assert.DoesNotContain("notice", log);
+            Assert.DoesNotContain("debug", log);
+        }
+
+        public static string ProxyScenario()
+        {
+            AppDomainProxy proxy = new AppDomainProxy();
+            proxy.CreateTypeInstance(typeof(Counter).FullName, new string[0], new object[0], "counter");
+            proxy.CallMethod("counter", "Increment", new string[0], new object[0]);
+            string result = "calls " + Counter.Calls + ", proxy is MarshalByRefObject: " + (proxy.GetRemoteProxyInstance("counter") is MarshalByRefObject);
+
+            proxy.SetInterceptorHook(new VetoHook());
+            proxy.CreateTypeInstance(typeof(Counter).FullName, new string[0], new object[0], "vetoed");
+            proxy.CallMethod("vetoed", "Increment", new string[0], new object[0]);
+            return result + "; after veto calls " + Counter.Calls + ", asked " + VetoHook.Asked;
+        }
+
+        [Fact]
+        public void CallsReachTheObjectThroughItsProxyUnlessTheHookVetoes()
+        {
+            Assert.Equal("calls 1, proxy is MarshalByRefObject: True; after veto calls 1, asked 1", Isolated.Run(ProxyScenario));
+        }
+    }
+}
