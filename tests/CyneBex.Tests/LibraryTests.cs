@@ -27,11 +27,16 @@ namespace CyneBex.Tests
     /// <summary>Logging (004) and the appdomain proxy (005) through their own code.</summary>
     public class LibraryTests
     {
+        private static string ReadOpenFile(string path)
+        {
+            using (StreamReader reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))) return reader.ReadToEnd();
+        }
+
         public static string FileTargetScenario()
         {
-            string folder = Files.NewFolder();
-            string logFile = Path.Combine(folder, "test.log");
-            string configuration = Path.Combine(folder, "logging.xml");
+            string logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file-target.log");
+            string before = File.Exists(logFile) ? File.ReadAllText(logFile) : "";
+            string configuration = Path.Combine(Files.NewFolder(), "logging.xml");
             File.WriteAllText(configuration,
                 "<configuration><logtarget name='file' class='CyneBex.Kernel.Logging.LogTargets.LogTargetFile'>" +
                 "<attribute name='logFilename' value='" + logFile + "' /><attribute name='logThreshold' value='WARNING' />" +
@@ -43,15 +48,20 @@ namespace CyneBex.Tests
             logManager.Log("fatal", new object[0], ELogLevel.FATAL, "Test", null, DateTime.Now);
             logManager.Log("notice", new object[0], ELogLevel.NOTICE, "Test", null, DateTime.Now);
             logManager.Log("debug", new object[0], ELogLevel.DEBUG, "Test", null, DateTime.Now);
+            string written = "";
+            Files.WaitUntil(() => Files.Count(written = ReadOpenFile(logFile), "fatal") > Files.Count(before, "fatal"), "the open log file");
             logManager.Dispose();
-            return File.ReadAllText(logFile);
+            return written;
         }
 
         [Fact]
-        public void FileTargetWritesFormattedMessagesFromItsThresholdOn()
+        public void FileTargetAppendsFormattedMessagesFromItsThresholdOnAsTheyCome()
         {
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "file-target.log"));
+            Isolated.Run(FileTargetScenario);
             string log = Isolated.Run(FileTargetScenario);
-            Assert.Contains("[CAT: Test] [ERROR] error 7", log);
+            Assert.Equal(2, Files.Count(log, "[CAT: Test] [ERROR] error 7"));
+            Assert.True(log.IndexOf("fatal") < log.LastIndexOf("error 7"), log);
             Assert.Contains("cause <= 0", log);
             Assert.Contains("[CAT: Test] [WARNING] warned", log);
             Assert.Contains("fatal", log);

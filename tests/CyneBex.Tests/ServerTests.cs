@@ -57,7 +57,7 @@ namespace CyneBex.Tests
             Files.WaitUntil(() => File.Exists(log) && new FileInfo(log).Length > 0 && File.Exists(lockFile), "the service's log");
             Files.WaitUntil(() => Directory.Exists(Path.Combine(folder, "eventlog", "Application")), "the event log");
             string pid = File.ReadAllText(lockFile).Trim();
-            Files.WaitUntil(() => File.ReadAllText(log).Contains("Startup of CyneBex microkernel finished"), "the kernel's start");
+            Files.WaitUntil(() => File.ReadAllText(log).Contains("for '*.zip'"), "the kernel's start");
             System.Diagnostics.Process.Start("kill", "-TERM " + pid).WaitForExit();
             Files.WaitUntil(() => !Directory.Exists("/proc/" + pid), "the service to end");
             Assert.Contains("Startup of CyneBex microkernel finished", File.ReadAllText(log));
@@ -94,21 +94,26 @@ namespace CyneBex.Tests
         }
 
         [Fact]
-        public void InterceptorVetoesItsMethodUntilRemoved()
+        public void InterceptorVetoesItsMethodAfterARestartUntilRemoved()
         {
             string folder = Server.Install();
             string interceptor = Path.Combine(folder, "deploy", "veto-interceptor.xml");
             using (Program server = Server.StartConsole(folder))
             {
                 File.Copy(Files.TestService, Path.Combine(folder, "deploy", "CyneBex.TestService.dll"));
-                File.Copy(Files.Data("greeting-service.xml"), Path.Combine(folder, "deploy", "greeting-service.xml"));
+                File.Copy(Files.Data("greeting-service.xml"), Path.Combine(folder, "deploy", "a-service.xml"));
                 server.WaitFor("Greeting: 'Hello world', count: 42");
                 File.Copy(Files.Data("veto-interceptor.xml"), interceptor);
                 server.WaitFor("Greeting: '', count: 42");
                 Assert.Contains("Interceptor 'test:interceptors=Veto' rejected further invocation [class: CyneBex.TestService.GreetingService, method: Greet]", server.Output());
                 Assert.DoesNotContain("method: GetCount", server.Output());
+                Server.Stop(server);
+            }
+            using (Program server = Server.StartConsole(folder))
+            {
+                server.WaitFor("Greeting: '', count: 42");
                 File.Delete(interceptor);
-                server.WaitFor("Greeting: 'Hello world', count: 42", 2);
+                server.WaitFor("Greeting: 'Hello world', count: 42");
                 Server.Stop(server);
             }
         }

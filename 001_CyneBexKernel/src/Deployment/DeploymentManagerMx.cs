@@ -43,6 +43,9 @@ namespace CyneBex.Kernel.Deployment
 
 		private ITreeMx< FileInfo > m_DeploymentTree;
 
+		private Deployer.AssemblyDeployer m_AssemblyDeployer;
+		private Deployer.InterceptorDeployer m_InterceptorDeployer;
+
 		#endregion
 
 
@@ -125,6 +128,18 @@ namespace CyneBex.Kernel.Deployment
 		{
 			// register basic deployers
 			RegisterDeployer( Deployer.ServiceDeployer.TARGET_FILE_EXTENSION, new Deployer.ServiceDeployer( ) );
+
+			m_AssemblyDeployer = new Deployer.AssemblyDeployer( );
+			m_AssemblyDeployer.SetDeploymentManager( this );
+			m_AssemblyDeployer.SetLogger( new LoggingServiceWrapper( ) );
+			m_AssemblyDeployer.Create( );
+			m_AssemblyDeployer.Start( );
+
+			m_InterceptorDeployer = new Deployer.InterceptorDeployer( );
+			m_InterceptorDeployer.SetDeploymentManager( this );
+			m_InterceptorDeployer.SetLogger( new LoggingServiceWrapper( ) );
+			m_InterceptorDeployer.Create( );
+			m_InterceptorDeployer.Start( );
 		}
 		
 		#endregion
@@ -492,7 +507,8 @@ namespace CyneBex.Kernel.Deployment
 
 		/// <summary>
 		/// Stop first so the thread no longer races on the queues. Dispose the scanner so no new
-		/// files arrive. Then undeploy what is pending before the registry and tree go away.
+		/// files arrive. Then undeploy what is pending before the basic deployers, the registry
+		/// and tree go away.
 		/// </summary>
 		protected override void DoCleanupManagedResources ( )
 		{
@@ -501,6 +517,12 @@ namespace CyneBex.Kernel.Deployment
 			( ( IDisposableMx ) DeploymentScannerManagerMx.GetInstance( ) ).Dispose( );
 
 			DoUndeployment( );
+
+			// stop and destroy basic deployers
+			m_InterceptorDeployer.Stop( );
+			m_InterceptorDeployer.Destroy( );
+			m_AssemblyDeployer.Stop( );
+			m_AssemblyDeployer.Destroy( );
 
 			( ( IDisposableMx ) DeployerRegistryMx.GetInstance( ) ).Dispose( );
 

@@ -22,10 +22,10 @@ namespace CyneBex.Kernel.Deployment.Deployer {
         IService,
         IInterceptorDeployer {
         /// <summary>
-        /// With order 500 this suffix shares a rank with ".dll". Which of the two runs first is not
-        /// fixed by the order.
+        /// With order 550 this suffix ranks after ".dll" (500), so the assemblies that hold the
+        /// interceptor classes are deployed first.
         /// </summary>
-        private string m_TargetFileExtension = "500:-interceptor.xml";
+        private string m_TargetFileExtension = "550:-interceptor.xml";
 
         private IDeploymentManager m_DeploymentManager;
         private ILogger m_Logger;

@@ -59,10 +59,9 @@ namespace CyneBex.Kernel.Logging.LogTargets {
         /// </summary>
         public override void Start() {
             try {
-                // OpenOrCreate does not truncate or seek to the end, so writes start at offset
-                // zero and overwrite an existing file's content. FileShare.Read lets other readers
-                // view the file while it is open.
-                m_LogFilestream = File.Open(m_LogFilename, FileMode.OpenOrCreate, FileAccess.Write, FileShare.Read);
+                // Append creates the file or seeks to its end, so each start adds to an existing
+                // file's content. FileShare.Read lets other readers view the file while it is open.
+                m_LogFilestream = File.Open(m_LogFilename, FileMode.Append, FileAccess.Write, FileShare.Read);
             } catch( Exception except ) {
                // On failure the stream stays null and OnHandleMessage drops every message from
                // then on.
@@ -127,9 +126,9 @@ namespace CyneBex.Kernel.Logging.LogTargets {
                 sb.Append("-------------------------------------------------------------------------------" + Environment.NewLine);
             }
             byte[] dataBytes = m_AsciiEncoding.GetBytes(sb.ToString() );
-            // No Flush is called here; data reaches disk when the stream buffers fill or Stop
-            // closes it.
+            // Flushed at once, so the file shows each message while the target is open.
             m_LogFilestream.Write(dataBytes, 0, dataBytes.Length );
+            m_LogFilestream.Flush();
         }
 
         /// <summary>
