@@ -131,8 +131,9 @@ namespace CyneBex.Updater
                 }
             }
 
-            // we didn't find an difference, so everything else is equal
-            return 0;
+            // we didn't find an difference in the common components, so the version with more
+            // components is the bigger one
+            return Version2Components.Length.CompareTo(Version1Components.Length);
         }
 
         updatepack GetUpdatePack()
@@ -275,7 +276,7 @@ namespace CyneBex.Updater
             Downloader = null;
 
             // report result
-            return !m_IsDownloadCompleted || !m_HasDownloadAnError;
+            return m_IsDownloadCompleted && !m_HasDownloadAnError;
         }
 
         public void RunUpdatePack()

@@ -39,8 +39,8 @@ namespace CyneBex.Updater
                 // ... if yes, show a little confirmation message
                 Print("Do you want to download and install the update pack now (Y/N)? ");
 
-                // quit if the upater is not confirmed
-                if (!Console.ReadLine().Equals("Y", StringComparison.CurrentCultureIgnoreCase))
+                // quit if the upater is not confirmed (also at the end of the input)
+                if (!"Y".Equals(Console.ReadLine(), StringComparison.CurrentCultureIgnoreCase))
                     return;
             }
 
