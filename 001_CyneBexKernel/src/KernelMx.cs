@@ -83,7 +83,7 @@ namespace CyneBex.Kernel {
             TimeSpan delta;
             DateTime now = DateTime.Now;
             // The log shows minutes, seconds and milliseconds only. Whole hours are dropped, and
-            // 0.25 s shows as 00:00.0250.
+            // 0.25 s shows as 00:00.250.
             delta = now.Subtract(startTime);
 
             Logger.Log(
@@ -91,7 +91,7 @@ namespace CyneBex.Kernel {
                 new object[] {
                     delta.Minutes.ToString("D2"),
                     delta.Seconds.ToString("D2"),
-                    delta.Milliseconds.ToString("D4") },
+                    delta.Milliseconds.ToString("D3") },
                 ELogLevel.NOTICE,
                 CommonStrings.DEFAULT_LOG_CATEGORY);
         }

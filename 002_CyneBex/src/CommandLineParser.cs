@@ -30,9 +30,10 @@ namespace CyneBex {
 		public CommandLineParser   ( string[] Args ){ 
 			Parameters = new StringDictionary(); 
 
-			// Splits off a leading -, -- or / and the first = or :. At most 3 parts are kept, so
-			// "/p:a:b" gives "", "p", "a:b".
-			Regex Spliter  = new Regex(@"^-{1,2}|^/|=|:", 
+			// Splits off a leading -, -- or / and, after such a switch, the first = or :. At most 3
+			// parts are kept, so "/p:a:b" gives "", "p", "a:b", and a value such as "C:\x" stays
+			// whole.
+			Regex Spliter  = new Regex(@"^-{1,2}|^/|(?<=^(?:-{1,2}|/)[^=:]*)[=:]", 
 				RegexOptions.IgnoreCase|RegexOptions.Compiled); 
 
 			// Strips one optional quote at each end, so 'x' becomes x. The two quotes need not

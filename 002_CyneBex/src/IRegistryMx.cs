@@ -51,13 +51,20 @@ namespace CyneBex {
 		}
 
 		/// <summary>
-		/// Returns default(T), which is null for reference types, when the name is unknown.
+		/// Returns default(T), which is null for reference types, when the name is unknown or the
+		/// registry has been cleaned up.
 		/// </summary>
 		public T GetObject(string name) {
-			if( m_RegisteredObjects.ContainsKey( name ) ) {
-				return m_RegisteredObjects[name];
-			} else {
+			Dictionary<string,T> registeredObjects = m_RegisteredObjects;
+			if( registeredObjects==null ) {
 				return default(T);
+			}
+			lock( registeredObjects ) {
+				if( registeredObjects.ContainsKey( name ) ) {
+					return registeredObjects[name];
+				} else {
+					return default(T);
+				}
 			}
 		}
 

@@ -5,15 +5,19 @@ namespace CyneBex {
 	public abstract class ISingletonMx<T> : IDisposableMx where T : class, new() {
 
 		protected static T m_Instance = null;
+		private static object m_InstanceLock = new object();
 
 		/// <summary>
-		/// The first call creates the instance and later calls return that same object.
+		/// The first call creates the instance and later calls return that same object, also when
+		/// several threads make the first call at once.
 		/// </summary>
 		public static T GetInstance() {
-			if( m_Instance == null ) {
-				m_Instance = new T();
+			lock( m_InstanceLock ) {
+				if( m_Instance == null ) {
+					m_Instance = new T();
+				}
+				return m_Instance;
 			}
-			return m_Instance;
 		}
 	}
 }

@@ -68,6 +68,12 @@ namespace CyneBex
         /// </summary>
         private static HandlerRoutine m_HandlerRoutine;
 
+        /// <summary>
+        /// Set once the kernel and log manager are disposed; the handler of a close, logoff or
+        /// shutdown event waits for it.
+        /// </summary>
+        private static System.Threading.ManualResetEvent m_IsShutDown = new System.Threading.ManualResetEvent(false);
+
         private string             m_ConfigurationName;
 
         #endregion
@@ -128,6 +134,7 @@ namespace CyneBex
                 }
                 kernel     = null;
                 logManager = null;
+                m_IsShutDown.Set();
             }
 
             return 0;
@@ -144,6 +151,13 @@ namespace CyneBex
             Console.WriteLine("Detected close event. Invoking server shutdown ...");
 
             m_IsRunning = false;
+
+            // Windows ends the process as soon as the handler returns from a close, logoff or
+            // shutdown event, so the handler waits until the shutdown is done.
+            if (CtrlType >= CtrlTypes.CTRL_CLOSE_EVENT)
+            {
+                m_IsShutDown.WaitOne();
+            }
 
             return true;
         }

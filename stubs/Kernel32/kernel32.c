@@ -5,6 +5,7 @@
  *
  * SIGINT calls the handler with CTRL_C_EVENT and SIGTERM with CTRL_CLOSE_EVENT. The signal
  * handler only writes the event to a pipe; a thread of its own reads it and calls the handler.
+ * As on Windows, the process ends as soon as the handler returns from a close event.
  */
 #include <pthread.h>
 #include <signal.h>
@@ -33,6 +34,8 @@ static void *dispatch_events(void *unused)
         HandlerRoutine routine = handler_routine;
         if (routine != NULL)
             routine(event);
+        if (event == CTRL_CLOSE_EVENT)
+            _exit(0);
     }
     return NULL;
 }

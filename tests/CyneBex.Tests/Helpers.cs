@@ -184,9 +184,9 @@ namespace CyneBex.Tests
             return server;
         }
 
-        public static void Stop(Program server)
+        public static void Stop(Program server, string signal = "INT")
         {
-            server.Signal("INT");
+            server.Signal(signal);
             Assert.Equal(0, server.WaitForExit());
         }
     }

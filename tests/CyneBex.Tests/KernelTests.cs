@@ -1,9 +1,13 @@
 using System;
 using System.IO;
+using System.Threading;
 using CyneBex.Kernel;
 using CyneBex.Kernel.Aop;
 using CyneBex.Kernel.Appdomain;
 using CyneBex.Kernel.Configuration;
+using CyneBex.Kernel.Deployment;
+using CyneBex.Kernel.Deployment.Deployer;
+using CyneBex.Kernel.Service;
 using Xunit;
 
 namespace CyneBex.Tests
@@ -98,6 +102,8 @@ namespace CyneBex.Tests
             RecordingLogManager log = new RecordingLogManager();
             KernelMx kernel = new KernelMx(log, "default", file);
             log.WaitFor("Greeting: 'Hello world', count: 42");
+            // Stopping the required service stops the service that requires it first.
+            ServiceManagerMx.GetInstance().StopService("test:services=Greeting");
             kernel.Dispose();
             return log.Text() + "\nkernel domain: " + AppDomain.CurrentDomain.FriendlyName
                 + "\nleft in temp: " + Directory.GetFileSystemEntries(Path.Combine(folder, "tmp")).Length;
@@ -115,6 +121,31 @@ namespace CyneBex.Tests
             Assert.Contains("GreetingService destroyed", log);
             Assert.Contains("GreetingService domain unloaded", log);
             Assert.Contains("left in temp: 0", log);
+        }
+
+        public static string StopRightAfterStartScenario()
+        {
+            RecordingLogManager log = new RecordingLogManager();
+            KernelMx kernel = new KernelMx(log, "default", Configure(Files.NewFolder(), ""));
+            DeploymentManagerMx manager = DeploymentManagerMx.GetInstance();
+            manager.Stop();
+            string result = "scanner stopped: " + log.Text().Contains("Stopped deployment scanner");
+
+            manager.RegisterDeployer("700:.txt", new ServiceDeployer());
+            manager.RegisterDeployer("700:-notes.txt", new ServiceDeployer());
+            result += ", longer suffix registered: " + (DeployerRegistryMx.GetInstance().GetObject("700:-notes.txt") != null);
+            kernel.Dispose();
+            return result;
+        }
+
+        [Fact]
+        public void DeploymentStopsRightAfterStartAndTakesEachSuffix()
+        {
+            string result = null;
+            Thread run = new Thread(() => result = Isolated.Run(StopRightAfterStartScenario)) { IsBackground = true };
+            run.Start();
+            Assert.True(run.Join(60000), "the kernel hangs");
+            Assert.Equal("scanner stopped: True, longer suffix registered: True", result);
         }
 
         private static Invocation Call(string className, string methodName)

@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using CyneBex.Kernel.Aop;
 using CyneBex.Kernel.Appdomain;
 using CyneBex.Kernel.Logging;
@@ -22,6 +24,16 @@ namespace CyneBex.Tests
     {
         public static int Asked;
         public bool CallInterceptor(Invocation invocation) { Asked++; return false; }
+    }
+
+    public class SlowTarget : ILogTarget
+    {
+        public static volatile bool Handling;
+        public override void Start() { }
+        public override void Stop() { }
+        public override void OnHandleMessage(ILogMessage logMessage) { Handling = true; Thread.Sleep(1500); }
+        protected override void DoCleanupManagedResources() { }
+        protected override void DoCleanupUnmanagedResources() { }
     }
 
     /// <summary>Logging (004) and the appdomain proxy (005) through their own code.</summary>
@@ -67,6 +79,35 @@ namespace CyneBex.Tests
             Assert.Contains("fatal", log);
             Assert.DoesNotContain("notice", log);
             Assert.DoesNotContain("debug", log);
+        }
+
+        public static string SlowTargetScenario()
+        {
+            LogManagerMx logManager = LogManagerMx.GetInstance();
+            LogTargetRegistryMx.GetInstance().Register("slow", new SlowTarget());
+            Files.WaitUntil(() => SlowTarget.Handling, "the slow target");
+            Stopwatch watch = Stopwatch.StartNew();
+            logManager.Log("while the target works", new object[0], ELogLevel.ERROR, "Test", null, DateTime.Now);
+            long elapsed = watch.ElapsedMilliseconds;
+            logManager.Dispose();
+            return elapsed.ToString();
+        }
+
+        public static string UntargetedScenario()
+        {
+            LogManagerMx logManager = LogManagerMx.GetInstance();
+            logManager.Log("queued", new object[0], ELogLevel.ERROR, "Test", null, DateTime.Now);
+            logManager.Dispose();
+            return "disposed";
+        }
+
+        [Fact]
+        public void LoggingHoldsUpNeitherCallersNorShutdown()
+        {
+            Assert.True(long.Parse(Isolated.Run(SlowTargetScenario)) < 1000);
+            Thread dispose = new Thread(() => Isolated.Run(UntargetedScenario)) { IsBackground = true };
+            dispose.Start();
+            Assert.True(dispose.Join(30000), "disposing with queued messages and no target hangs");
         }
 
         public static string ProxyScenario()

@@ -22,9 +22,9 @@ namespace CyneBex.Tests
             Assert.Contains("Usage:", wrong);
 
             string folder = Server.Install();
-            string unknown = Program.Run(folder, "CyneBex.exe /s=console /c=NoSuchSet", out exitCode);
+            string unknown = Program.Run(folder, "CyneBex.exe /s=console /c NoSuch:Set", out exitCode);
             Assert.Equal(255, exitCode);
-            Assert.Contains("not able to find configuration-set 'NoSuchSet'", unknown);
+            Assert.Contains("not able to find configuration-set 'NoSuch:Set'", unknown);
         }
 
         [Fact]
@@ -89,6 +89,12 @@ namespace CyneBex.Tests
                 File.AppendAllText(descriptor, "<!-- changed -->");
                 server.WaitFor("Greeting: 'Hello world', count: 42", 3);
                 Assert.Equal(2, Files.Count(server.Output(), "GreetingService destroyed"));
+
+                // A descriptor whose last service fails is undeployed with the services before it.
+                File.Delete(descriptor);
+                server.WaitFor("GreetingService destroyed", 3);
+                File.WriteAllText(Path.Combine(folder, "deploy", "broken-service.xml"), File.ReadAllText(Files.Data("greeting-service.xml")).Replace("</configuration>", "<service name='broken' class='x' /></configuration>"));
+                server.WaitFor("GreetingService destroyed", 4);
                 Server.Stop(server);
             }
         }
@@ -114,6 +120,11 @@ namespace CyneBex.Tests
                 server.WaitFor("Greeting: '', count: 42");
                 File.Delete(interceptor);
                 server.WaitFor("Greeting: 'Hello world', count: 42");
+
+                // A file whose last interceptor fails is undeployed with the interceptors before it.
+                int undeployed = Files.Count(server.Output(), "Undeploying interceptor 'test:interceptors=Veto'");
+                File.WriteAllText(Path.Combine(folder, "deploy", "broken-interceptor.xml"), File.ReadAllText(Files.Data("veto-interceptor.xml")).Replace("</configuration>", "<interceptor name='broken' class='x' /></configuration>"));
+                server.WaitFor("Undeploying interceptor 'test:interceptors=Veto'", undeployed + 1);
                 Server.Stop(server);
             }
         }
@@ -146,9 +157,10 @@ namespace CyneBex.Tests
                 server.WaitFor("GreetingService destroyed");
                 Files.WaitUntil(() => !Directory.Exists(Path.Combine(folder, "tmp", "greeting.zip")), "the archive's temp folder to go");
 
-                Server.Stop(server);
+                Server.Stop(server, "TERM");
             }
             Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(folder, "tmp")));
+            Assert.Contains("Shutdown of microkernel completed.", File.ReadAllText(Path.Combine(folder, "cynebex.log")));
         }
     }
 }

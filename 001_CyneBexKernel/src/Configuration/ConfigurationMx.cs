@@ -242,14 +242,14 @@ namespace CyneBex.Kernel.Configuration
             Logger.Log(@"Loading configuration file '{0}'.", new Object[] { filename }, ELogLevel.INFO, CommonStrings.DEFAULT_LOG_CATEGORY);
 
             /* Load the configuration of the file */
-            StreamReader configurationFile = new StreamReader(filename);
-            XmlSerializer configurationLoader = new XmlSerializer(
-                typeof(CyneBex.Kernel.Configuration.OM.configuration));
-            // Malformed XML makes the serializer throw, and that exception propagates to the
-            // caller.
-            m_ConfigurationDocument = (CyneBex.Kernel.Configuration.OM.configuration)configurationLoader.Deserialize(configurationFile);
-            configurationFile.Close();
-            configurationFile = null;
+            using (StreamReader configurationFile = new StreamReader(filename))
+            {
+                XmlSerializer configurationLoader = new XmlSerializer(
+                    typeof(CyneBex.Kernel.Configuration.OM.configuration));
+                // Malformed XML makes the serializer throw, and that exception propagates to the
+                // caller once the file is closed.
+                m_ConfigurationDocument = (CyneBex.Kernel.Configuration.OM.configuration)configurationLoader.Deserialize(configurationFile);
+            }
 
             configurationset targetConfigurationSet = null;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -89,9 +90,9 @@ namespace CyneBex.Kernel.Deployment {
             string deployerName = GetDeployerName(name);
             int deploymentOrder = GetDeploymentOrder(name);
 
-            // The full name, prefix included, is matched against registered suffixes. A name whose
-            // suffix ends with an existing suffix counts as a duplicate.
-            if (GetRegisteredDeployer(name) != null) {
+            // Only a suffix that is already registered counts as a duplicate, so "-service.xml"
+            // may follow ".xml".
+            if (Array.Exists(GetAllKeys(), key => GetDeployerName(key).Equals(deployerName))) {
                 Logger.Log(
                   "Cannot register deployer '{0}': Another deployer with the same name already exists.",
                   new object[] { deployerName },

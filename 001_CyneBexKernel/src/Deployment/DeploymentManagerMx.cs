@@ -348,8 +348,6 @@ namespace CyneBex.Kernel.Deployment
 		/// </summary>
 		private void DeploymentThread ( )
 		{
-			m_IsRunning = true;
-
 			// create basic appdomains
             Logger.Log( "Start main deployment process",
                           Logging.ELogLevel.INFORMATION,
@@ -541,15 +539,18 @@ namespace CyneBex.Kernel.Deployment
 
 		public void Start ( )
 		{
-			// Also set by the thread itself. Start is guarded so the Thread object, which cannot
-			// be restarted, is started only once.
-			if ( m_IsRunning ) 
+			// Set only here, before the thread starts, so a Stop right after Start ends the thread.
+			// Start does nothing while the thread is still alive, e.g. when the basic deployment
+			// manager service is started by that thread after a Stop. A Thread object cannot be
+			// restarted, so each Start runs a new one.
+			if ( m_IsRunning || m_DeploymentThread.IsAlive ) 
 				return;
 			
 			m_IsRunning = true;
 
 			DeploymentScannerManagerMx.GetInstance( ).Start( );
 
+			m_DeploymentThread = new Thread( new ThreadStart( this.DeploymentThread ) );
 			m_DeploymentThread.Start( );
 		}
 

@@ -57,10 +57,12 @@ namespace CyneBex.Kernel.Deployment
             bool libSearchRecursive = ConfigurationMx.GetKernelConfiguration().staticLibSearchRecursive;
 
             string staticLibPath = ConfigurationMx.GetKernelConfiguration().staticLibPath;
-            // A missing path is only logged; execution goes on, and the directory calls below then
-            // receive null.
+            // A missing path is logged, and no static libs are loaded.
             if (staticLibPath == null)
+            {
                 Logger.Log("The lib folder has not been configured", ELogLevel.FATAL, CommonStrings.DEFAULT_LOG_CATEGORY);
+                return;
+            }
 
             // The library folder is created when absent, so a fresh install starts with an empty
             // pool instead of failing.
@@ -133,15 +135,17 @@ namespace CyneBex.Kernel.Deployment
         private void OnFileDeployHandler(FileInfo fileInfo, bool doInstantly)
         {
             // Each event is raised only when it has at least one subscriber; with none it is
-            // dropped.
-            if (onFileDeploy != null)
-                onFileDeploy(fileInfo, doInstantly);
+            // dropped. The field is read once, so a subscriber leaving meanwhile does no harm.
+            FileDeploymentEventHandler handler = onFileDeploy;
+            if (handler != null)
+                handler(fileInfo, doInstantly);
         }
 
         private void OnFileUndeployHandler(FileInfo fileInfo, bool doInstantly)
         {
-            if (onFileUndeploy != null)
-                onFileUndeploy(fileInfo, doInstantly);
+            FileDeploymentEventHandler handler = onFileUndeploy;
+            if (handler != null)
+                handler(fileInfo, doInstantly);
         }
         #endregion
 

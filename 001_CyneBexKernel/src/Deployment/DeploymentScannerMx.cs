@@ -37,10 +37,6 @@ namespace CyneBex.Kernel.Deployment
         /// </summary>
         private void Deployment()
         {
-            // The flag is set on the worker thread, so Stop called right after Start may see it
-            // still false and return without joining.
-            this.m_IsRunning = true;
-
             Logger.Log("Start deployment scanner [dir: {0}, scan-interval: {1}]",
                 new Object[] { this.m_TargetDir, this.m_ScanInterval },
                 ELogLevel.DEBUG, CommonStrings.DEFAULT_LOG_CATEGORY);
@@ -336,6 +332,9 @@ namespace CyneBex.Kernel.Deployment
                 throw new Exception(
                     "No valid scan interval specified for the deployment scanner.");
 
+            // The flag is set before the worker starts, so Stop called right after Start sees it
+            // and joins the worker.
+            this.m_IsRunning = true;
             this.m_DeployThread = new Thread(this.Deployment);
             this.m_DeployThread.Start();
         }

@@ -226,10 +226,11 @@ namespace CyneBex.Kernel.Service
         public void StartService(String serviceName)
         {
             ServiceMx currentService = this.GetObject(serviceName);
-            // After a successful start, one pass retries every service still in the NULL state, so
-            // services that were waiting on this one can start. Services that depend on a service
-            // retried later in the same pass are not picked up.
-            if (StartServiceWithDependencyCheck(currentService))
+            // An unknown name starts nothing. After a successful start, one pass retries every
+            // service still in the NULL state, so services that were waiting on this one can
+            // start. Services that depend on a service retried later in the same pass are not
+            // picked up.
+            if (currentService != null && StartServiceWithDependencyCheck(currentService))
             {
                 ServiceMx[] allServices = this.GetAllObjects();
                 foreach(ServiceMx service in allServices)
@@ -251,7 +252,9 @@ namespace CyneBex.Kernel.Service
         public void StopService(String serviceName)
         {
             ServiceMx toStop = this.GetObject(serviceName);
-            List<String> dependencies = GetDependencyList(toStop, new List<string>(new String[] { serviceName }));
+            // The list starts empty, so the services that require this one are gathered and come
+            // first; an unknown name gives an empty list.
+            List<String> dependencies = GetDependencyList(toStop, new List<string>());
             foreach (String currentDependencyService in dependencies)
             {
                 ServiceMx currentService = GetObject(currentDependencyService);

@@ -107,7 +107,7 @@ namespace CyneBex.Kernel.Service
             }
             catch (Exception e)
             {
-                // The exception is logged at DEBUG level and swallowed. The only sign of failure
+                // The exception is logged as an error and swallowed. The only sign of failure
                 // left for the caller is the NULL state.
                 m_ServiceState = EServiceState.NULL;
 
@@ -115,7 +115,7 @@ namespace CyneBex.Kernel.Service
                  * happened */
                 Logger.Log(@"An exception occured while calling the service lifecycle method '{0}' in class '{1}'.",
                            new Object[] { lifecycleMethod, m_Clazz },
-                           ELogLevel.DEBUG, CommonStrings.DEFAULT_LOG_CATEGORY, e);
+                           ELogLevel.ERROR, CommonStrings.DEFAULT_LOG_CATEGORY, e);
             }
         }
 

@@ -138,7 +138,11 @@ namespace CyneBex.Kernel.Deployment.Deployer {
             // A file with no interceptor elements succeeds but records nothing for this path.
             if (interceptions.interceptor == null) return true;
 
+            // Stored before any interceptor is created, and each one is added as soon as it is
+            // registered, so when a later one fails, undeploying the file still removes the
+            // earlier ones. Redeploying the same path replaces its list.
             List<string> interceptorList = new List<string>();
+            m_DeployedInterceptors[deploymentDescriptor.GetFileInfo().FullName] = interceptorList;
             foreach (OM.interceptor interception in interceptions.interceptor) {
                 Logger.Log(
                   "Deploying interceptor '{0}'.",
@@ -149,6 +153,7 @@ namespace CyneBex.Kernel.Deployment.Deployer {
                 // Interceptors are keyed by name. The same name in two files refers to one
                 // interceptor.
                 InterceptorMx interceptor = InterceptorManagerMx.GetInstance().Create(interception.name);
+                interceptorList.Add(interception.name);
 
                 interceptor.SetInterceptorName(interception.name);
                 interceptor.SetClazz(interception.@class);
@@ -173,11 +178,7 @@ namespace CyneBex.Kernel.Deployment.Deployer {
                 }
                 // Activated only after all filters are added, so it never runs with a partial set.
                 InterceptorManagerMx.GetInstance().CreateInterceptor(interception.name);
-                interceptorList.Add(interception.name);
             }
-            // Redeploying the same path replaces its list without undeploying the earlier
-            // interceptors.
-            m_DeployedInterceptors[deploymentDescriptor.GetFileInfo().FullName] = interceptorList;
 
             return true;
         }
@@ -185,9 +186,10 @@ namespace CyneBex.Kernel.Deployment.Deployer {
         public void Undeploy(IDeploymentDescriptor deploymentDescriptor) {
             if (deploymentDescriptor.GetFileInfo() == null) return;
 
-            // The list is kept after undeploy, so Destroy later walks these names again.
+            // The list is removed, so Destroy does not walk these names again.
             if (m_DeployedInterceptors.ContainsKey(deploymentDescriptor.GetFileInfo().FullName)) {
                 List<string> interceptorList = m_DeployedInterceptors[deploymentDescriptor.GetFileInfo().FullName];
+                m_DeployedInterceptors.Remove(deploymentDescriptor.GetFileInfo().FullName);
                 UndeployInterceptorList(interceptorList);
             }
         }

@@ -106,12 +106,12 @@ namespace CyneBex.Kernel.Deployment.Deployer
 			// Any read or parse error rejects the whole file before any service is created.
 			try
 			{
-				StreamReader reader = new StreamReader( deploymentDescriptor.GetFileInfo().FullName );
-				XmlSerializer deserializer = new XmlSerializer( typeof( configuration ) );
-				serviceConfiguration = ( configuration ) deserializer.Deserialize( reader );
-				// Close is skipped when Deserialize throws, leaving the reader open.
-				reader.Close( );
-				reader = null;
+				// The reader is closed even when Deserialize throws.
+				using ( StreamReader reader = new StreamReader( deploymentDescriptor.GetFileInfo().FullName ) )
+				{
+					XmlSerializer deserializer = new XmlSerializer( typeof( configuration ) );
+					serviceConfiguration = ( configuration ) deserializer.Deserialize( reader );
+				}
 			}
 			catch ( Exception exc )
 			{
@@ -124,11 +124,16 @@ namespace CyneBex.Kernel.Deployment.Deployer
 			#region Create Service Instances
 			
 			List< string > deployedServiceInstances = new List< string >();
+			// Stored before any service is created, and each service is added as soon as it is
+			// registered, so when a later service fails, undeploying the file still stops and
+			// destroys the earlier ones. Redeploying the same path replaces the earlier list.
+			m_DeployedServices[ deploymentDescriptor.GetFileInfo().FullName ] = deployedServiceInstances;
 			foreach ( service service in serviceConfiguration.service )
 			{
 				Logger.Log( "Deploying service '{0}'.", new object [ ] { service.name }, Logging.ELogLevel.INFORMATION, CommonStrings.DEFAULT_LOG_CATEGORY );
 
 				ServiceMx serviceInstance = ServiceManagerMx.GetInstance( ).Create( service.name );
+				deployedServiceInstances.Add( service.name );
 				serviceInstance.SetServiceName( service.name );
 				serviceInstance.SetClazz( service.@class );
 				// Services run in the app domain the manager assigned to this file.
@@ -201,14 +206,7 @@ namespace CyneBex.Kernel.Deployment.Deployer
 				
 				// start service
 				ServiceManagerMx.GetInstance( ).StartService( service.name );
-				
-				// save deploy service instance name
-				deployedServiceInstances.Add( service.name );
 			}
-
-			// Stored only after every service succeeds. Redeploying the same path replaces the
-			// earlier list.
-			m_DeployedServices[ deploymentDescriptor.GetFileInfo().FullName ] = deployedServiceInstances;
 
 			#endregion
 
@@ -223,11 +221,13 @@ namespace CyneBex.Kernel.Deployment.Deployer
 				return;
 			}
 
-			// Files that never deployed fully have no entry, so undeploy does nothing for them.
+			// Files whose descriptor could not be read have no entry, so undeploy does nothing for
+			// them.
 			if ( m_DeployedServices.ContainsKey( deploymentDescriptor.GetFileInfo().FullName ) )
 			{
-				// The entry is not removed, so the same services are stopped again at cleanup.
+				// The entry is removed, so cleanup does not stop these names again.
 				List< string > serviceList = m_DeployedServices[ deploymentDescriptor.GetFileInfo().FullName ];
+				m_DeployedServices.Remove( deploymentDescriptor.GetFileInfo().FullName );
 
 				UndeployServiceList( serviceList );
 			}

@@ -30,25 +30,27 @@ namespace CyneBex.Kernel.Logging {
         private void BroadcastLogMessages() {
             while (m_DoBroadcastMessages == true) {
                 /* Foreach queued message ... */
-                lock (m_QueuedMessages) {
-                    while ( m_QueuedMessages.Count > 0 ) {
-                        /* Retrieve all log targets to broadcast to */
-                        ILogTarget[] logTargets = LogTargetRegistryMx.GetInstance().GetAllObjects();
-                        // With no registered targets the messages stay queued and are delivered
-                        // once a target exists.
-                        if (logTargets.Length == 0)
-                            break;
-                        // Each message is delivered to every target before the next one is taken,
-                        // which keeps order across targets.
-                        ILogMessage logMessage = m_QueuedMessages.Dequeue();
-                       
-                        /* Foreach log target ... */
-                        for( int i = 0; i < logTargets.Length; i++ ) {
-                            ILogTarget logTarget = logTargets[i];
+                while ( m_QueuedMessages.Count > 0 ) {
+                    /* Retrieve all log targets to broadcast to */
+                    ILogTarget[] logTargets = LogTargetRegistryMx.GetInstance().GetAllObjects();
+                    // With no registered targets the messages stay queued and are delivered
+                    // once a target exists.
+                    if (logTargets.Length == 0)
+                        break;
+                    // Each message is delivered to every target before the next one is taken,
+                    // which keeps order across targets. The queue is locked only to take the
+                    // message, so callers never wait for a slow target.
+                    ILogMessage logMessage;
+                    lock (m_QueuedMessages) {
+                        logMessage = m_QueuedMessages.Dequeue();
+                    }
+                   
+                    /* Foreach log target ... */
+                    for( int i = 0; i < logTargets.Length; i++ ) {
+                        ILogTarget logTarget = logTargets[i];
 
-                            /* ... broadcast queued log messages! */
-                            logTarget.OnHandleMessage( logMessage );
-                        }
+                        /* ... broadcast queued log messages! */
+                        logTarget.OnHandleMessage( logMessage );
                     }
                 }
                 // Messages are delivered at most about every 100 ms, so output lags behind the
@@ -62,12 +64,14 @@ namespace CyneBex.Kernel.Logging {
         /// </summary>
         protected override void DoCleanupManagedResources() {
             /* See whether to process the queued messages! */
-            while (m_QueuedMessages.Count > 0) {
-                // Waits until the thread has delivered everything; this never returns while no
-                // target is registered and messages are queued.
+            while (m_QueuedMessages.Count > 0 && LogTargetRegistryMx.GetInstance().HasObjects()) {
+                // Waits until the thread has delivered everything; with no target registered,
+                // the queued messages are dropped.
                 Thread.Sleep(10);
             }
             m_DoBroadcastMessages = false;
+            // The thread has ended before the queue goes away.
+            m_LoggingThread.Join();
 
             /* No more messages left to log --> Cleanup! */
             lock (m_QueuedMessages) {
@@ -93,15 +97,17 @@ namespace CyneBex.Kernel.Logging {
                 * this would enforce the code which writes log messages to wait until all targets are logged.
                 * This is important, because LogManagerMx.Log() which adds a new log message is designed to be called
                 * very frequently and pauses of the main program are not accepted. */
-            if (m_QueuedMessages == null) {
+            // The field is read once, so a disposal meanwhile only drops this message.
+            Queue<ILogMessage> queuedMessages = m_QueuedMessages;
+            if (queuedMessages == null) {
                 // After disposal messages are dropped.
                 return;
             }
 
-            // The lock is held by the logging thread for a whole delivery pass, so callers may
+            // The logging thread holds the lock only to take a message, so callers do not
             // wait on slow targets.
-            lock (m_QueuedMessages) {
-                m_QueuedMessages.Enqueue(logMessage);
+            lock (queuedMessages) {
+                queuedMessages.Enqueue(logMessage);
             }
         }
     }

@@ -38,10 +38,15 @@ namespace CyneBex.Kernel.Logging.Configuration {
              XmlReader xmlReader = XmlReader.Create(fileStreamReader, readerSettings);
              
             // Deserializes the configuration data object into a configuration structure for use within this engine
-            XmlSerializer serializer = new XmlSerializer(typeof(OM.configuration));
-            OM.configuration cfgData = (OM.configuration)serializer.Deserialize(xmlReader);
-            xmlReader.Close();
-            fileStreamReader.Close();
+            OM.configuration cfgData;
+            try {
+                XmlSerializer serializer = new XmlSerializer(typeof(OM.configuration));
+                cfgData = (OM.configuration)serializer.Deserialize(xmlReader);
+            } finally {
+                // Both readers are closed even when the file does not deserialize.
+                xmlReader.Close();
+                fileStreamReader.Close();
+            }
             fileStreamReader = null;
 
             // Throws if the file has no logtarget element, since the array is then null.

@@ -16,9 +16,11 @@ namespace CyneBex.Kernel.Logging.LogTargets {
         /// <param name="logThreshold">String corresponding to fields of the ELogLevel enum, e.g. "DEBUG" or "ERROR"</param>
         public void SetLogThreshold(string logThreshold) {
             try {
-                // Case-sensitive parse; an invalid value is ignored and the old threshold kept.
+                // Case-sensitive parse; an invalid value keeps the old threshold.
                 m_LogThreshold = (ELogLevel)Enum.Parse(typeof(ELogLevel), logThreshold);
-            } catch {
+            } catch( Exception except ) {
+                // A bad value is reported through the log manager itself and otherwise ignored.
+                LogManagerMx.GetInstance().Log("Not able to set log threshold to value '{0}'", new object[] { logThreshold }, ELogLevel.ERROR, CyneBex.Resources.CommonStrings.DEFAULT_LOG_CATEGORY, except, DateTime.Now );
             }
         }
 

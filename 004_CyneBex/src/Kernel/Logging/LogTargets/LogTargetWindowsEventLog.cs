@@ -37,10 +37,11 @@ namespace CyneBex.Kernel.Logging.LogTargets {
         /// <param name="logThreshold">String corresponding to ELogLevel</param>
         public void SetLogThreshold(string logThreshold) {
             try {
-                // An unparseable value is ignored; the field then keeps its default, the
-                // lowest-valued ELogLevel.
+                // An unparseable value keeps the field's default, the lowest-valued ELogLevel.
                 m_LogThreshold = (ELogLevel)Enum.Parse(typeof(ELogLevel), logThreshold);
-            } catch {
+            } catch( Exception except ) {
+                // A bad value is reported through the log manager itself and otherwise ignored.
+                LogManagerMx.GetInstance().Log("Not able to set log threshold to value '{0}'", new object[] { logThreshold }, ELogLevel.ERROR, CyneBex.Resources.CommonStrings.DEFAULT_LOG_CATEGORY, except, DateTime.Now );
             }
         }
 
