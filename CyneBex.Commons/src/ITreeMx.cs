@@ -127,7 +127,7 @@ namespace CyneBex {
 			if( data!=null ) {
 				foreach(ITreeMx<T> child in m_Children) {
 					if( child.GetData()!=null ) {
-						if( ((T)(child.GetData())).Equals(data) ) {
+						if( child.GetData().Equals(data) ) {
 							return child;
 						} 
 					}
@@ -180,7 +180,7 @@ namespace CyneBex {
 		private void PrintNode(ITreeMx<T> node, string prefix) {	
 			string text = "NULL";
 			if( node.GetData()!=null ) {
-				text = ((T)(node.GetData())).ToString();
+				text = node.GetData().ToString();
 			}
 
 			System.Console.WriteLine(prefix + "|- " + text );

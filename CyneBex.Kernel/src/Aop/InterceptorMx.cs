@@ -122,7 +122,7 @@ namespace CyneBex.Kernel.Aop
         /// </summary>
         public void CreateInterceptor()
         {
-            m_TargetAppDomain = ISingletonMx<AppDomainManagerMx>.GetInstance().GetTargetAppDomainByClazz(
+            m_TargetAppDomain = AppDomainManagerMx.GetInstance().GetTargetAppDomainByClazz(
                 m_Clazz,
                 m_TargetAppDomain,
                 m_AssemblyVersion,

@@ -287,8 +287,7 @@ namespace CyneBex.Kernel.Configuration
         {
             // The static accessors read through the singleton, so they see whatever the last
             // successful LoadFile produced.
-            ConfigurationMx configurationInstance = ISingletonMx<ConfigurationMx>.GetInstance();
-            return configurationInstance.m_KernelConfiguration;
+            return GetInstance().m_KernelConfiguration;
         }
 
         /// <summary>
@@ -298,8 +297,7 @@ namespace CyneBex.Kernel.Configuration
         /// <returns> The deployment scanner configuration.</returns>
         public static DeploymentScannerConfiguration[] GetDeploymentScannerConfiguration()
         {
-            ConfigurationMx configurationInstance = ISingletonMx<ConfigurationMx>.GetInstance();
-            return configurationInstance.m_DeploymentScannerConfiguration;
+            return GetInstance().m_DeploymentScannerConfiguration;
         }
 
         /// <summary>

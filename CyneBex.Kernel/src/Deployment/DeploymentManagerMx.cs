@@ -512,7 +512,7 @@ namespace CyneBex.Kernel.Deployment
 		{
 			Stop( );
 
-			( ( IDisposableMx ) DeploymentScannerManagerMx.GetInstance( ) ).Dispose( );
+			DeploymentScannerManagerMx.GetInstance( ).Dispose( );
 
 			DoUndeployment( );
 
@@ -522,9 +522,9 @@ namespace CyneBex.Kernel.Deployment
 			m_AssemblyDeployer.Stop( );
 			m_AssemblyDeployer.Destroy( );
 
-			( ( IDisposableMx ) DeployerRegistryMx.GetInstance( ) ).Dispose( );
+			DeployerRegistryMx.GetInstance( ).Dispose( );
 
-			( ( IDisposableMx ) m_DeploymentTree ).Dispose( );
+			m_DeploymentTree.Dispose( );
 			m_DeploymentTree = null;
 		}
 

@@ -96,7 +96,7 @@ namespace CyneBex.Kernel.Deployment
 
             FileInfo fi = new FileInfo(filename);
             string strLibFileNameWithoutExt = Path.GetFileNameWithoutExtension(fi.FullName);
-            ISingletonMx<AppDomainManagerMx>.GetInstance().AddStaticLib(fi);
+            AppDomainManagerMx.GetInstance().AddStaticLib(fi);
             Logger.Log("Added static lib '{0}' into pool", new object[] { strLibFileNameWithoutExt }, ELogLevel.INFO
                    , CommonStrings.DEFAULT_LOG_CATEGORY);
         }

@@ -66,8 +66,8 @@ namespace CyneBex.Kernel.Logging
         {
             // Until the kernel has a log manager, every message is dropped with no error, so
             // logging during early startup is lost.
-            if (ISingletonMx<KernelMx>.GetInstance().GetLogManager() != null)
-                ISingletonMx<KernelMx>.GetInstance().GetLogManager().Log(message, messageParam, logLevel, category, innerException, messageTime);
+            if (KernelMx.GetInstance().GetLogManager() != null)
+                KernelMx.GetInstance().GetLogManager().Log(message, messageParam, logLevel, category, innerException, messageTime);
         }
 
         #endregion

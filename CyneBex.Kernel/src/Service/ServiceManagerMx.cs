@@ -161,27 +161,27 @@ namespace CyneBex.Kernel.Service
             serviceManagerService.SetSearchKernelScope(true);
             serviceManagerService.SetServiceName(CommonStrings.DEFAULT_SERVICEMANAGER_SERVICENAME);
             serviceManagerService.SetTargetAppDomain(
-                ISingletonMx<AppDomainManagerMx>.GetInstance().GetKernelAppDomain());
+                AppDomainManagerMx.GetInstance().GetKernelAppDomain());
             serviceManagerService.CreateService();
             serviceManagerService.StartService();
 
             ServiceMx deploymentManagerService
                 = this.Create(CommonStrings.DEFAULT_DEPLOYMENTMANAGER_SERVICENAME);
-            deploymentManagerService.SetClazz(ISingletonMx<DeploymentManagerMx>.GetInstance().GetType().FullName);
+            deploymentManagerService.SetClazz(DeploymentManagerMx.GetInstance().GetType().FullName);
             deploymentManagerService.SetSearchKernelScope(true);
             deploymentManagerService.SetServiceName(CommonStrings.DEFAULT_DEPLOYMENTMANAGER_SERVICENAME);
             deploymentManagerService.SetTargetAppDomain(
-                ISingletonMx<AppDomainManagerMx>.GetInstance().GetKernelAppDomain());
+                AppDomainManagerMx.GetInstance().GetKernelAppDomain());
             deploymentManagerService.CreateService();
             deploymentManagerService.StartService();
 
             ServiceMx loggingServiceWrapper
                 = this.Create(CommonStrings.DEFAULT_LOGGINGSERVICEWRAPPER_SERVICENAME);
-            loggingServiceWrapper.SetClazz(typeof(CyneBex.Kernel.Logging.LoggingServiceWrapper).FullName);
+            loggingServiceWrapper.SetClazz(typeof(LoggingServiceWrapper).FullName);
             loggingServiceWrapper.SetSearchKernelScope(true);
             loggingServiceWrapper.SetServiceName(CommonStrings.DEFAULT_LOGGINGSERVICEWRAPPER_SERVICENAME);
             loggingServiceWrapper.SetTargetAppDomain(
-                ISingletonMx<AppDomainManagerMx>.GetInstance().GetKernelAppDomain());
+                AppDomainManagerMx.GetInstance().GetKernelAppDomain());
             loggingServiceWrapper.CreateService();
             loggingServiceWrapper.StartService();
         }

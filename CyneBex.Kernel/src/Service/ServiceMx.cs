@@ -237,7 +237,7 @@ namespace CyneBex.Kernel.Service
                     }
                     else
                     {
-                        ServiceMx injectedService = ISingletonMx<ServiceManagerMx>.GetInstance().GetObject(currentConstructorAttribute.injectedServiceName);
+                        ServiceMx injectedService = ServiceManagerMx.GetInstance().GetObject(currentConstructorAttribute.injectedServiceName);
                         // A missing optional injected service adds no argument at all. For
                         // example, three constructor attributes with one optional service absent
                         // produce a two-argument signature.
@@ -287,7 +287,7 @@ namespace CyneBex.Kernel.Service
             }
             else
             {
-                ServiceMx injectedService = ISingletonMx<ServiceManagerMx>.GetInstance().GetObject(serviceAttribute.injectedServiceName);
+                ServiceMx injectedService = ServiceManagerMx.GetInstance().GetObject(serviceAttribute.injectedServiceName);
                 // A missing required service is logged and that one attribute is skipped, but
                 // service creation still carries on.
                 if (injectedService == null && serviceAttribute.isRequired)
@@ -569,7 +569,7 @@ namespace CyneBex.Kernel.Service
         public void CreateService()
         {
             /* Get the target appdomain for the services class */
-            IAppDomain targetAppDomain = ISingletonMx<AppDomainManagerMx>.GetInstance().GetTargetAppDomainByClazz(
+            IAppDomain targetAppDomain = AppDomainManagerMx.GetInstance().GetTargetAppDomainByClazz(
                 m_Clazz,
                 m_TargetAppDomain,
                 m_AssemblyVersion,

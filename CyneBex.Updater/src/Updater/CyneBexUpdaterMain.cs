@@ -136,7 +136,7 @@ namespace CyneBex.Updater
                     System.IO.FileMode.Append, System.IO.FileAccess.Write,
                     System.IO.FileShare.None);
                 System.IO.StreamWriter LogFileStreamWriter =
-                    new System.IO.StreamWriter(LogFile as System.IO.Stream);
+                    new System.IO.StreamWriter(LogFile);
 
 
                 LogFileStreamWriter.Write(msg);

@@ -203,7 +203,6 @@ namespace CyneBex.Kernel.Reflection {
         /// GetMethods order is returned.
         /// </summary>
         public static MethodInfo GetMethod(Type targetType, string methodName, Type[][] methodParameterTypes) {
-            Type[] intf = targetType.GetInterfaces();
             MethodInfo[] methods = targetType.GetMethods(METHOD_BINDING_FLAGS);
 
             foreach (MethodInfo method in methods) {
@@ -253,15 +252,13 @@ namespace CyneBex.Kernel.Reflection {
         public static object Invoke(object targetObject, MethodInfo methodInfo, Parameter[] methodParameters) {
             object[] parameters = new object[methodParameters.Length];
             object methodParameter;
-            ParameterInfo methodParameterInfo;
 
             foreach (ParameterInfo p in methodInfo.GetParameters()) {
-                methodParameterInfo = p;
                 methodParameter = methodParameters[p.Position].value;
-                if (methodParameterInfo.ParameterType.IsAssignableFrom(methodParameter.GetType())) {
+                if (p.ParameterType.IsAssignableFrom(methodParameter.GetType())) {
                     parameters[p.Position] = methodParameter;
                 } else {
-                    parameters[p.Position] = DynamicObjectCast(methodParameter, methodParameterInfo.ParameterType);
+                    parameters[p.Position] = DynamicObjectCast(methodParameter, p.ParameterType);
                 }
             }
 
@@ -280,11 +277,11 @@ namespace CyneBex.Kernel.Reflection {
             object[] parameters = new object[constructorParameters.Length];
             for (int i = 0; i < constructorParameters.Length; i++) {
                 object current = constructorParameters[i].value;
-                Type implementedParameterTypes = GetTypeForName(constructorParameters[i].implementedTypeNames[0]);
-                if (implementedParameterTypes.IsAssignableFrom(current.GetType())) {
+                Type implementedParameterType = GetTypeForName(constructorParameters[i].implementedTypeNames[0]);
+                if (implementedParameterType.IsAssignableFrom(current.GetType())) {
                     parameters[i] = current;
                 } else {
-                    parameters[i] = DynamicObjectCast(current, implementedParameterTypes);
+                    parameters[i] = DynamicObjectCast(current, implementedParameterType);
                 }
             }
 
@@ -301,7 +298,7 @@ namespace CyneBex.Kernel.Reflection {
             if (methodParameter != null && !methodParameterInfo.ParameterType.IsPrimitive
                 && !methodParameterInfo.ParameterType.IsValueType
                 && !Path.GetFileNameWithoutExtension(methodParameterInfo.ParameterType.Assembly.Location).Equals("mscorlib")) {
-                Type dynamicProxyType = ISingletonMx<DynamicProxyFactoryMx>.GetInstance().CreateDynamicProxy(methodParameterInfo.ParameterType);
+                Type dynamicProxyType = DynamicProxyFactoryMx.GetInstance().CreateDynamicProxy(methodParameterInfo.ParameterType);
                 RemoteProxy proxy = new RemoteProxy(methodParameter, AppDomainProxy.GetInterceptionHook());
                 return Activator.CreateInstance(dynamicProxyType, new object[] { proxy });
             }
@@ -334,7 +331,7 @@ namespace CyneBex.Kernel.Reflection {
                     System.Runtime.Remoting.RemotingServices.IsTransparentProxy(methodParameter)
                     && methodParameterInfo.ParameterType.IsInterface) {
 
-                    Type dynamicProxyType = ISingletonMx<DynamicProxyFactoryMx>.GetInstance().CreateDynamicProxy(methodParameterInfo.ParameterType);
+                    Type dynamicProxyType = DynamicProxyFactoryMx.GetInstance().CreateDynamicProxy(methodParameterInfo.ParameterType);
                     LocalProxy proxy = new LocalProxy(methodParameter);
                     return Activator.CreateInstance(dynamicProxyType, new object[] { proxy });
                 }

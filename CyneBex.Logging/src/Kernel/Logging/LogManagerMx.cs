@@ -18,8 +18,8 @@ namespace CyneBex.Kernel.Logging {
         public LogManagerMx() {
             // Creating both singletons here starts the background logging thread as soon as the
             // manager exists.
-            LogTargetRegistryMx registryLogTargets = LogTargetRegistryMx.GetInstance();
-            LogMessageHandlerMx logMessageHandler = LogMessageHandlerMx.GetInstance();
+            LogTargetRegistryMx.GetInstance();
+            LogMessageHandlerMx.GetInstance();
         }
 
         /// <summary>

@@ -60,8 +60,7 @@ namespace CyneBex.Kernel.Appdomain.DynamicProxy
 	/// Registry for remote proxies
 	/// </summary>
 	public class RemoteProxyInstanceRegistryMx : 
-		IRegistryMx<CyneBex.Kernel.Appdomain.DynamicProxy.InstanceObjects,
-		CyneBex.Kernel.Appdomain.DynamicProxy.RemoteProxyInstanceRegistryMx>
+		IRegistryMx<InstanceObjects, RemoteProxyInstanceRegistryMx>
 	{
 	}
 	
