@@ -55,7 +55,7 @@ namespace CyneBex.Kernel.Deployment
 		public DeploymentManagerMx ()
 		{
 			// Placeholder only; PrepareTempDirectory overwrites it from the kernel configuration.
-			m_TempDeployDirectory = "tmp";
+			m_TempDeployDirectory = CommonStrings.CONFIGURATION_KERNEL_TEMPORARY_DIRECTORY_DEFAULT;
 
 			m_FilesToDeploy = new SortedDictionary< int, Queue< DeploymentDescriptor > >( );
 			m_FilesToUndeploy = new Stack< FileInfo >( );

@@ -12,7 +12,7 @@ namespace CyneBex.Resources
         public static string APP_LICENSE = @"Released under the GNU Affero GPL and GNU Lesser GPL";
         public static string APP_CODENAME = @"Aurvandill";
 
-        public static string CONSOLE_HEADER = @" -----  " + APP_NAME + @" 0.2.96 (" + APP_CODENAME + ")" + 
+        public static string CONSOLE_HEADER = @" -----  " + APP_NAME + " " + Updater.Version._VERSION + " (" + APP_CODENAME + ")" + 
             "\n| /-> | " + APP_COPYRIGHT +
             "\n| \\__ | " + APP_LICENSE +
             "\n -----  =======================================================================";
