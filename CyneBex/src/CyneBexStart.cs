@@ -131,10 +131,10 @@ namespace CyneBex
             }
             else
             {
-                CyneBexConsole nproc = new CyneBexConsole(FLAG_CONFIGURATION_NAME);
+                CyneBexConsole consoleHost = new CyneBexConsole(FLAG_CONFIGURATION_NAME);
                 // The console exit code comes from Run: 0 on clean shutdown, -1 on a startup
                 // failure.
-                return nproc.Run();
+                return consoleHost.Run();
             }
 
             return 0;

@@ -26,9 +26,9 @@ namespace CyneBex.Kernel.Deployment {
             int deploymentOrder = DEFAULT_DEPLOYMENT_ORDER;
 
             if (fullDeployerName.Contains(":")) {
-                string[] tmp = fullDeployerName.Split(':');
-                if (tmp[0].Length > 0) {
-                    deploymentOrder = int.Parse(tmp[0]);
+                string[] nameParts = fullDeployerName.Split(':');
+                if (nameParts[0].Length > 0) {
+                    deploymentOrder = int.Parse(nameParts[0]);
                     if (deploymentOrder > 1000) deploymentOrder = 999;
                     if (deploymentOrder <= 0) deploymentOrder = 1;
                 }
@@ -44,9 +44,9 @@ namespace CyneBex.Kernel.Deployment {
             string deployerName = fullDeployerName;
 
             if (fullDeployerName.Contains(":")) {
-                string[] tmp = fullDeployerName.Split(':');
-                if (tmp[1].Length > 0) {
-                    deployerName = tmp[1];
+                string[] nameParts = fullDeployerName.Split(':');
+                if (nameParts[1].Length > 0) {
+                    deployerName = nameParts[1];
                 }
             }
 

@@ -436,7 +436,7 @@ namespace CyneBex.Kernel.Deployment
 		}
 
 
-		#region Interface ISoftwareMx< DeploymentManagerMx > Members
+		#region Interface IDeploymentManager Members
 
 		public void DeployFile ( FileInfo fileInfo, bool doInstantly )
 		{
@@ -573,7 +573,7 @@ namespace CyneBex.Kernel.Deployment
 
 		#endregion
 
-		#region Interface IManageableMx Method
+		#region Service Lifecycle Methods
 
 		public void Create ( )
 		{

@@ -69,10 +69,10 @@ namespace CyneBex.Kernel.Deployment
             if (!Directory.Exists(staticLibPath))
                 Directory.CreateDirectory(staticLibPath);
 
-            SearchOption so = SearchOption.TopDirectoryOnly;
+            SearchOption searchOption = SearchOption.TopDirectoryOnly;
             if (libSearchRecursive)
-                so = SearchOption.AllDirectories;
-            string[] libFiles = Directory.GetFiles(staticLibPath, CommonStrings.DEPLOYMENT_ASSEMBLY_SEARCH_PATTERN, so);
+                searchOption = SearchOption.AllDirectories;
+            string[] libFiles = Directory.GetFiles(staticLibPath, CommonStrings.DEPLOYMENT_ASSEMBLY_SEARCH_PATTERN, searchOption);
 
             foreach (string libFile in libFiles)
                 AddFileToStaticLibList(libFile);
@@ -175,7 +175,7 @@ namespace CyneBex.Kernel.Deployment
             base.DoCleanupManagedResources();
         }
 		
-		#region IManageable Members
+		#region IManagerMx Members
 
         /// <summary>
         /// Creates a deployment scanner for the given directory

@@ -181,11 +181,11 @@ namespace CyneBex.Updater
 
             // print exception stack (if any inner exceptions occurred)
             PrintLine("Exception stack:");
-            Exception Counter = e.InnerException;
-            while (Counter != null)
+            Exception Cause = e.InnerException;
+            while (Cause != null)
             {
-                Print(Counter.Message + " <= ");
-                Counter = Counter.InnerException;
+                Print(Cause.Message + " <= ");
+                Cause = Cause.InnerException;
             }
             PrintLine("0");
             PrintLine("");

@@ -80,7 +80,7 @@ namespace CyneBex.Kernel.Appdomain
 			m_InterceptorHook = interceptorHook;
 		}
 
-		public static IInterceptorHook GetInterceptionHook()
+		public static IInterceptorHook GetInterceptorHook()
 		{
 			return m_InterceptorHook;
 		}
@@ -250,9 +250,9 @@ namespace CyneBex.Kernel.Appdomain
 			}
 			if(instanceObjects.GetTargetObject() != null) 
 			{
-				object proxy = instanceObjects.GetTargetObject();
-				FieldInfo field = ReflectionUtils.GetAttribute(proxy.GetType(), attributeName, parameters);
-				if(field != null) ReflectionUtils.SetAttribute(proxy, field, parameters);
+				object target = instanceObjects.GetTargetObject();
+				FieldInfo field = ReflectionUtils.GetAttribute(target.GetType(), attributeName, parameters);
+				if(field != null) ReflectionUtils.SetAttribute(target, field, parameters);
 			}
 		}
 		

@@ -299,7 +299,7 @@ namespace CyneBex.Kernel.Reflection {
                 && !methodParameterInfo.ParameterType.IsValueType
                 && !Path.GetFileNameWithoutExtension(methodParameterInfo.ParameterType.Assembly.Location).Equals("mscorlib")) {
                 Type dynamicProxyType = DynamicProxyFactoryMx.GetInstance().CreateDynamicProxy(methodParameterInfo.ParameterType);
-                RemoteProxy proxy = new RemoteProxy(methodParameter, AppDomainProxy.GetInterceptionHook());
+                RemoteProxy proxy = new RemoteProxy(methodParameter, AppDomainProxy.GetInterceptorHook());
                 return Activator.CreateInstance(dynamicProxyType, new object[] { proxy });
             }
             return methodParameter;
@@ -393,7 +393,7 @@ namespace CyneBex.Kernel.Reflection {
             return attributes.ToArray();
         }
 
-        public static FieldInfo GetAttribute(Type targetType, string attributeName, Parameter[] attributeType) {
+        public static FieldInfo GetAttribute(Type targetType, string attributeName, Parameter[] parameters) {
 
             FieldInfo[] fields = targetType.GetFields(GET_ALL_BINDING_FLAGS);
             foreach (FieldInfo field in fields) {

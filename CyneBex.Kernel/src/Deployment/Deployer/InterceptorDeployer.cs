@@ -114,12 +114,12 @@ namespace CyneBex.Kernel.Deployment.Deployer {
 
             OM.configuration interceptions = null;
             StreamReader sr = null;
-            XmlSerializer xsi = null;
+            XmlSerializer serializer = null;
 
             try {
                 sr = new System.IO.StreamReader(deploymentDescriptor.GetFileInfo().FullName);
-                xsi = new XmlSerializer(typeof(OM.configuration));
-                interceptions = (OM.configuration)xsi.Deserialize(sr);
+                serializer = new XmlSerializer(typeof(OM.configuration));
+                interceptions = (OM.configuration)serializer.Deserialize(sr);
                 // The reader is set to null after closing, so the catch block does not close it
                 // twice.
                 sr.Close();

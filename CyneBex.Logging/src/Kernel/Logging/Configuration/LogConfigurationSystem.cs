@@ -52,28 +52,28 @@ namespace CyneBex.Kernel.Logging.Configuration {
             // Throws if the file has no logtarget element, since the array is then null.
             m_LogTargets = new LogTargetConfiguration[cfgData.logtarget.Length];
             for (int i = 0; i < cfgData.logtarget.Length; i++) {
-                OM.logtarget cfgLogTargets = cfgData.logtarget[i];
+                OM.logtarget cfgLogTarget = cfgData.logtarget[i];
                 LogTargetConfiguration logTargetConfig = new LogTargetConfiguration();
                 logTargetConfig.logTargetName = "";
                 logTargetConfig.logTargetClazz = "";
                 logTargetConfig.logTargetAttributes = new Dictionary<string,string>();
                 
 
-                if (cfgLogTargets.name != null && cfgLogTargets.name.Length > 0) {
-                    logTargetConfig.logTargetName = cfgLogTargets.name;
+                if (cfgLogTarget.name != null && cfgLogTarget.name.Length > 0) {
+                    logTargetConfig.logTargetName = cfgLogTarget.name;
                 }
 
-                if (cfgLogTargets.@class != null && cfgLogTargets.@class.Length > 0) {
-                    logTargetConfig.logTargetClazz = cfgLogTargets.@class;
+                if (cfgLogTarget.@class != null && cfgLogTarget.@class.Length > 0) {
+                    logTargetConfig.logTargetClazz = cfgLogTarget.@class;
                 }
                 // The struct is copied into the array here, but the dictionary is shared by
                 // reference, so the attributes added below still reach the stored entry.
                 m_LogTargets[i] = logTargetConfig;
 
-                if( cfgLogTargets.attribute == null ) {
+                if( cfgLogTarget.attribute == null ) {
                     continue;
                 }
-                foreach( OM.attribute cfgLogTargetAttribute in cfgLogTargets.attribute ) {
+                foreach( OM.attribute cfgLogTargetAttribute in cfgLogTarget.attribute ) {
                     string key = cfgLogTargetAttribute.name;
                     string val = cfgLogTargetAttribute.value;
                     // Add throws on a duplicate attribute name within one log target.
