@@ -1,6 +1,6 @@
 /*
  * Stand-in for the Win32 console-control API of Kernel32 (SetConsoleCtrlHandler), so that the
- * console server (006, CyneBexConsole) gets its close event on Linux. Built as libKernel32.so
+ * console server (CyneBexConsole) gets its close event on Linux. Built as libKernel32.so
  * beside CyneBex.exe, where Mono finds it for [DllImport("Kernel32")].
  *
  * SIGINT calls the handler with CTRL_C_EVENT and SIGTERM with CTRL_CLOSE_EVENT. The signal

@@ -1,4 +1,4 @@
-// Stand-in for a CyneBex update pack (the installer that the updater, 007, downloads and starts).
+// Stand-in for a CyneBex update pack (the installer that the updater downloads and starts).
 // Like an installer it records the version that it installs, taken from its own file name
 // (CyneBex-Update-<version>.exe), as DisplayVersion under the uninstall key that the updater
 // reads. Runs point Mono's registry at a folder of their own with MONO_REGISTRY_PATH.

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the CyneBex update site (http://updates.example/), for the updater (007).
+"""Stand-in for the CyneBex update site (http://updates.example/), for the updater.
 
 It serves the files of a folder (default: site/ beside this script) for the absolute URLs that it
 receives as an HTTP proxy; the updater reaches it through http_proxy=http://127.0.0.1:<port>.

@@ -18,7 +18,7 @@ namespace CyneBex.Tests
         public bool Interception(Invocation invocation) { Asked++; return false; }
     }
 
-    /// <summary>The kernel (001), each scenario in an AppDomain of its own.</summary>
+    /// <summary>The kernel, each scenario in an AppDomain of its own.</summary>
     public class KernelTests
     {
         /// <summary>The deployment thread has started the kernel's services, so the kernel may stop.</summary>

@@ -36,7 +36,7 @@ namespace CyneBex.Tests
         protected override void DoCleanupUnmanagedResources() { }
     }
 
-    /// <summary>Logging (004) and the appdomain proxy (005) through their own code.</summary>
+    /// <summary>Logging and the appdomain proxy through their own code.</summary>
     public class LibraryTests
     {
         private static string ReadOpenFile(string path)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CyneBex.Tests
 {
-    /// <summary>The server (006 with the kernel) from CyneBex.exe, with files dropped into its deploy folder.</summary>
+    /// <summary>The server with the kernel, from CyneBex.exe, with files dropped into its deploy folder.</summary>
     public class ServerTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CyneBex.Tests
 {
-    /// <summary>The updater (007) from CyneBex.Updater.exe, against the stand-in update site.</summary>
+    /// <summary>The updater, from CyneBex.Updater.exe, against the stand-in update site.</summary>
     public class UpdaterTests
     {
         [Fact]
